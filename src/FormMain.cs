@@ -213,10 +213,11 @@ namespace View
                     using (WebClient client = new WebClient())
                     {
                         
-                        System.Uri url = new System.Uri("https://downloads.instalador.example/downloads/apk/VendasInstall.apk");
+                        System.Uri url = new System.Uri(PreferenceManager.GetDefaultSharedPreferences(ApplicationContext).GetString("URLDOWNLOAD", "https://downloads.instalador.example/downloads/apk/VendasInstall.apk"));
 
                         using (Stream stream = client.OpenRead(url))
                         {
+                            tamanhoKB = (int)Math.Round(Convert.ToInt64(client.ResponseHeaders["Content-Length"]) / 1024d);
                             string path = Path.Combine(GetCaminhoMem(), "VendasInstall.apk");
                             using (Stream ws = new FileStream(path, FileMode.Create, FileAccess.Write, FileShare.None))
                             {
