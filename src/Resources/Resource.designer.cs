@@ -2,16 +2,16 @@
 
 namespace View
 {
-    public class Resource
+    public partial class Resource
     {
-        public class Drawable
+        public partial class Drawable
         {
             public const int close = 2130837504;
             public const int mais = 2130837505;
             public const int vendas = 2130837506;
         }
 
-        public class Id
+        public partial class Id
         {
             public const int btnConf = 2130968576;
             public const int btnConfirmar = 2130968577;
@@ -22,13 +22,13 @@ namespace View
             public const int txtServidor = 2130968582;
         }
 
-        public class Layout
+        public partial class Layout
         {
             public const int conexao_edit = 2130903040;
             public const int Main = 2130903041;
         }
 
-        public class Menu
+        public partial class Menu
         {
             public const int menu = 2131034112;
         }
