@@ -317,7 +317,7 @@ namespace View
                     {
                         System.IO.Directory.CreateDirectory(caminhoMemExterno);
                         resultado = true;
-                        CaminhoMem = "/mnt/sdcard";
+                        CaminhoMem = caminhoMemExterno;
                     }
                     catch (Exception ex)
                     {
@@ -367,19 +367,20 @@ namespace View
         public bool AtivoTeste(string url)
         {
             int timeout = ws.Timeout;
-            string nova = url;
+            string antiga = ws.Url;
             ws.Url = url + "/android/android.asmx";
             try
             {
                 ws.Timeout = 15000;//15s ate definir
                 bool ativo = ws.Ativo();
                 ws.Timeout = timeout;
-                ws.Url = nova;
+                ws.Url = antiga;
                 return ativo;
             }
             catch (Exception)
             {
             }
+            ws.Url = antiga;
             ws.Timeout = timeout;
             return false;
         }

@@ -87,10 +87,10 @@ public class FormMainTests : IClassFixture<Servidor>
     public void DialogoDoServidorTestaEPassaAUsarONovoEndereco()
     {
         Iniciar("Allow");
-        Assert.Contains("Conexão estabelecida com sucesso!", Executar("menu menuConfirmarUrlServidor", "type txtServidor " + servidor.Url, "click btnTest"));
-        Assert.Contains("Servidor inacessível!", Executar("click OK", "type txtServidor " + servidor.Morto, "click btnTest"));
-        Executar("click OK", "click btnConf");
         Assert.Contains("O nome da empresa informado não foi encontrado", Confirmar(servidor.Url, "Inexistente"));
+        Assert.Contains("Conexão estabelecida com sucesso!", Executar("click OK", "menu menuConfirmarUrlServidor", "click btnTest"));
+        Assert.Contains("Servidor inacessível!", Executar("click OK", "type txtServidor " + servidor.Morto, "click btnTest"));
+        Assert.Contains("O nome da empresa informado não foi encontrado", Executar("click OK", "back", "click btnConfirmar"));
     }
 
     [Fact]

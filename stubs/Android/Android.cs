@@ -38,7 +38,7 @@ namespace Android.Content
 
     public class DialogClickEventArgs : EventArgs { }
 
-    // In Android's shared_prefs form: <map><string name="K">V</string><boolean name="K" value="true" /></map>.
+    // In Android's shared_prefs XML form, as <map><string name="K">V</string></map>.
     public class SharedPreferences
     {
         static string path => Path.Combine(Device.Current.StoragePath, "shared_prefs", "preferences.xml");
@@ -245,7 +245,7 @@ namespace Plugin.CurrentActivity
     }
 }
 
-// A namespace with no type does not reach another assembly: these two hold one each for src/'s using lines.
+// One type each, so that src/'s using lines for these namespaces compile.
 namespace Android.Util
 {
     static class Unused { }

@@ -51,6 +51,7 @@ public static class Application
 public class Dialog
 {
     internal string Title, Message;
+    internal bool Cancelable = true;
     internal List<View> Views = new List<View>();
     internal readonly Dictionary<string, EventHandler<DialogClickEventArgs>> Buttons = new Dictionary<string, EventHandler<DialogClickEventArgs>>();
 
@@ -97,8 +98,7 @@ public class AlertDialog : Dialog
 
         public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler) => SetNegativeButton(text, handler);
 
-        // This device has no back key: only its buttons close an alert.
-        public Builder SetCancelable(bool cancelable) => this;
+        public Builder SetCancelable(bool cancelable) => With(() => dialog.Cancelable = cancelable);
 
         public AlertDialog Show() => With(dialog.Show).dialog;
     }

@@ -170,6 +170,8 @@ public class Device : SynchronizationContext
                 else
                     output.WriteLine("menu:" + Render(menu.Items, " "));
             }
+            else if (line == "back" && dialog?.Cancelable == true)
+                dialog.Dismiss();
             else if (line == "wifi on" || line == "wifi off")
                 Wifi = line == "wifi on";
             else
