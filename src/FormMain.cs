@@ -11,7 +11,6 @@ using System.Net;
 using System.Web.Services;
 using System.Xml.Serialization;
 using Plugin.CurrentActivity;
-using Android.Util;
 using System.IO;
 using Util;
 using View.SyncDBAux;

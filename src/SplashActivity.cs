@@ -2,8 +2,6 @@ using Android.App;
 using Android.Content;
 using Android.Content.PM;
 using Android.OS;
-using Android.Util;
-using Java.Util;
 
 namespace View
 {

@@ -245,17 +245,6 @@ namespace Plugin.CurrentActivity
     }
 }
 
-// One type each, so that src/'s using lines for these namespaces compile.
-namespace Android.Util
-{
-    static class Unused { }
-}
-
-namespace Java.Util
-{
-    static class Unused { }
-}
-
 namespace Java.IO
 {
     public class File
