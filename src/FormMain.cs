@@ -59,7 +59,7 @@ namespace View
         protected override void OnCreate(Bundle bundle)
         {
             base.OnCreate(bundle);
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 23)
+            if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.M)
             {
 
                 if (ContextCompat.CheckSelfPermission(this, Android.Manifest.Permission.WriteExternalStorage) != Android.Content.PM.Permission.Granted || ContextCompat.CheckSelfPermission(this, Android.Manifest.Permission.ReadExternalStorage) != Android.Content.PM.Permission.Granted)
@@ -285,7 +285,7 @@ namespace View
         }
         private string GetCaminhoMem()
         {
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 30)
+            if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.R)
             {
                 CaminhoMem = Android.App.Application.Context.GetExternalFilesDir(null).AbsolutePath;
             }

@@ -99,6 +99,7 @@ namespace Android.OS
 
     public enum BuildVersionCodes
     {
+        M = 23,
         Q = 29,
         R = 30
     }
