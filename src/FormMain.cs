@@ -218,29 +218,29 @@ namespace View
                         {
                             tamanhoKB = (int)Math.Round(Convert.ToInt64(client.ResponseHeaders["Content-Length"]) / 1024d);
                             string path = Path.Combine(GetCaminhoMem(), "VendasInstall.apk");
-                            using (Stream ws = new FileStream(path, FileMode.Create, FileAccess.Write, FileShare.None))
+                            using (Stream arquivo = new FileStream(path, FileMode.Create, FileAccess.Write, FileShare.None))
                             {
-                                int bufferSize = 0;
+                                int lidos = 0;
                                 long tamanho = 10000000;
                                 long totalBaixado = 0;
-                                var bytesTotal = tamanhoKB / 1024f;
+                                var totalMB = tamanhoKB / 1024f;
                                 byte[] buffer = new byte[tamanho];
                                 int lastProgress = 0;
 
-                                while ((bufferSize = stream.Read(buffer, 0, buffer.Length)) > 0)
+                                while ((lidos = stream.Read(buffer, 0, buffer.Length)) > 0)
                                 {
-                                    ws.Write(buffer, 0, bufferSize);
-                                    totalBaixado += bufferSize;
+                                    arquivo.Write(buffer, 0, lidos);
+                                    totalBaixado += lidos;
 
-                                    double byteM = totalBaixado / 1024f / 1024f;
+                                    double baixadoMB = totalBaixado / 1024f / 1024f;
                                     int progress = (int)Math.Ceiling(Convert.ToInt32(Math.Round(totalBaixado / 1024d)) / (float)tamanhoKB * 100);
                                     if (lastProgress == 0 || progress != lastProgress)
                                     {
-                                        MsgUtil.SetProgressMsg($"Baixando o aplicativo...\n{byteM.ToString("F2")} de {bytesTotal.ToString("F2")} MB ({progress}%)", progress);
+                                        MsgUtil.SetProgressMsg($"Baixando o aplicativo...\n{baixadoMB.ToString("F2")} de {totalMB.ToString("F2")} MB ({progress}%)", progress);
                                         lastProgress = progress;
                                     }
                                 }
-                                ws.Close();
+                                arquivo.Close();
                             }
                             stream.Close();
                         }
