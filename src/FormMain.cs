@@ -130,7 +130,7 @@ namespace View
                     new AlertDialog.Builder(this)
                                .SetTitle("Instalador briviVex")
                                .SetMessage("Conexão estabelecida com sucesso!")
-                               .SetNeutralButton("OK", (m, @as) => { })
+                               .SetNeutralButton("OK", (e, i) => { })
                                .SetIcon(Resource.Drawable.mais)
                                .Show();
                 };
